@@ -1,0 +1,60 @@
+using DradeRio.core.Utils;
+using DradeRio.ViewModels;
+using System.ComponentModel;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace DradeRio.Views;
+/// <summary>
+/// Interaction logic for CreateList.xaml
+/// </summary>
+public partial class CreateList : UserControl
+{
+    private CreateListViewModel vm;
+    public CreateList()
+    {
+        InitializeComponent();
+        
+        foreach (string spsrt in Constants.Spelsoorten)
+        {
+            // "Geen" is left out here, so index 0 is the first real game type and not the "none"
+            // entry used elsewhere.
+            if (spsrt != "Geen")
+                SpelsoortenCombo.Items.Add(spsrt);
+        }
+        SpelsoortenCombo.SelectedIndex = 0;
+    }
+
+    private void CarTxt_PreviewTextInput(object sender, TextCompositionEventArgs e)
+    {
+        Regex regex = new Regex("[^0-9]+");
+        e.Handled = regex.IsMatch(e.Text);
+    }
+
+    private void IdTxt_PreviewTextInput(object sender, TextCompositionEventArgs e)
+    {
+        Regex regex = new Regex("[^0-9]+");
+        e.Handled = regex.IsMatch(e.Text);
+    }
+
+    private void UserControl_Loaded(object sender, RoutedEventArgs e)
+    {
+        // The DataContext is set by the time Loaded fires, so the view model is captured here and
+        // not in the constructor.
+        vm = (CreateListViewModel)DataContext;
+
+        var window = Window.GetWindow(this);
+        // The handler is attached on every Loaded event, so loading the control again adds another
+        // subscription and OnClosing runs once for each.
+        window.Closing += window_Closing;
+    }
+
+    private void window_Closing(object? sender, CancelEventArgs e)
+    {
+        // Lets the view model react when the host window closes, since the control gets no close
+        // notification of its own.
+        vm.OnClosing();
+    }
+}
