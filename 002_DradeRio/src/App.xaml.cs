@@ -1,7 +1,9 @@
 using DradeRio.core.Utils;
+using DradeRio.ViewModels;
 using DradeRio.Views;
 using NLog.Targets;
 using Prism.DryIoc;
+using Prism.Ioc;
 using Syncfusion.Licensing;
 using System.IO;
 using System.Reflection;
@@ -29,6 +31,14 @@ public partial class App : PrismApplication
     protected override Window CreateShell()
     {
         return Container.Resolve<MainWindow>();
+    }
+
+    protected override void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry.RegisterInstance<NLog.ILogger>(NLog.LogManager.GetLogger("DradeRio"));
+        containerRegistry.RegisterDialog<AddCompetitie, AddCompetitieViewModel>();
+        containerRegistry.RegisterDialog<CreateList, CreateListViewModel>();
+        containerRegistry.RegisterDialog<DownloadList, DownloadListViewModel>();
     }
 
     protected override void OnStartup(StartupEventArgs e)

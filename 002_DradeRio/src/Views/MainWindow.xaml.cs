@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using DradeRio.ViewModels;
 
 namespace DradeRio.Views;
 /// <summary>
@@ -26,6 +27,8 @@ public partial class MainWindow : Window
         Version? version = Assembly.GetEntryAssembly()?.GetName().Version ?? new(1, 0);
         this.Title = $"DradeRio {version.Major}.{version.Minor}.{version.Build} - Maak spelerslijsten voor het biljartscorebord systeem";
     }
+
+    private void Window_Loaded(object sender, RoutedEventArgs e) => ((MainWindowViewModel)DataContext).LoadedCmd.Execute(e);
 
     private void ServerLogScroller_ScrollChanged(object sender, ScrollChangedEventArgs e)
     {
