@@ -720,12 +720,11 @@ namespace DradeRio.ViewModels
             // Lists longer than 100 lines go out as packets of at most 100 lines each, numbered
             // Deel 1..Delen so the scoreboard can reassemble them.
             int n = 100;
-            if (str.Length > n)
+            if (send.Length > n)
             {
-                // The part count comes from the full list, not the trimmed one: 250 lines give
-                // Ceiling(250 / 100.0) = 3. When a trial cut leaves 100 lines, only one packet is
-                // sent while Delen still says 3.
-                int parts = (int)Math.Ceiling(str.Length / (double)n);
+                // The part count comes from the list that is sent, after any trial cut: 250 lines
+                // give Ceiling(250 / 100.0) = 3.
+                int parts = (int)Math.Ceiling(send.Length / (double)n);
                 int count = 1;
                 for (int i = 0; i < send.Length; i += n)
                 {
