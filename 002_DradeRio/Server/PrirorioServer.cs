@@ -120,9 +120,9 @@ public class PrirorioServer
         finally
         {
             bool removed;
+            // Removing closes the connection; one that Close or the program removed is closed
+            // already and raises no event of its own.
             lock (Connections) removed = Connections.Remove(connection);
-            connection.Client.Close();
-            // Connections that Close or the program removed raise no event of their own.
             if (removed) OnConnectionRemoved?.Invoke(this, new PacketEvents { Sender = connection });
         }
     }
