@@ -44,6 +44,9 @@ public partial class CreateList : UserControl
         // The DataContext is set by the time Loaded fires, so the view model is captured here and
         // not in the constructor.
         vm = (CreateListViewModel)DataContext;
+        // The binding has copied the view model's null over the constructor's selection; select the
+        // default again so the binding writes it to the view model.
+        if (vm.SelectedSpelsoort == null) SpelsoortenCombo.SelectedIndex = 0;
 
         var window = Window.GetWindow(this);
         // The handler is attached on every Loaded event, so loading the control again adds another
