@@ -5,14 +5,22 @@ using LicenseSpring;
 namespace DradeRio.Licensing;
 
 /// <summary>
-/// Activates a licence key. ShowDialog returns true only once a licence is activated; Annuleren
-/// or closing the window returns false.
+/// Activates a licence key. ShowDialog returns true once a licence is activated, or when a valid
+/// trial goes on as it is; Annuleren or closing the window returns false.
 /// </summary>
 public partial class ActivationScreen : Window
 {
     public ActivationScreen()
     {
         InitializeComponent();
+        var license = LicenseManager.GetInstance().CurrentLicense();
+        if (license != null && license.IsTrial() && license.IsValid())
+            ProefversieBtn.Visibility = Visibility.Visible;
+    }
+
+    private void ProefversieBtn_Click(object sender, RoutedEventArgs e)
+    {
+        DialogResult = true;
     }
 
     private void ActiverenBtn_Click(object sender, RoutedEventArgs e)
