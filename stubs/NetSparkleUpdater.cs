@@ -1,6 +1,6 @@
 // Stand-in for NetSparkleUpdater.SparkleUpdater and NetSparkleUpdater.UI.WPF, which NuGet does not
 // serve here: it reads the appcast (an RSS feed whose enclosures carry sparkle:version), shows the
-// updates found in a plain message box and opens a download in the browser.
+// updates found in a plain message box that offers the newest, and opens its download in the browser.
 using System.Diagnostics;
 using System.Drawing;
 using System.Net;
@@ -84,9 +84,14 @@ namespace NetSparkleUpdater
             }
         }
 
-        public void ShowUpdateNeededUI() =>
-            MessageBox.Show(string.Join(Environment.NewLine, _updates.Select(update => $"{update.Title} ({update.Version})")),
-                "Updates", MessageBoxButton.OK, MessageBoxImage.Information);
+        /// <summary>Lists the updates found by the last check and offers to download the newest.</summary>
+        public void ShowUpdateNeededUI()
+        {
+            var list = string.Join(Environment.NewLine, _updates.Select(update => $"{update.Title} ({update.Version})"));
+            if (_updates.Count > 0 && MessageBox.Show(list + Environment.NewLine + Environment.NewLine + "Nieuwste update downloaden?",
+                    "Updates", MessageBoxButton.YesNo, MessageBoxImage.Information) == MessageBoxResult.Yes)
+                InitAndBeginDownload(_updates[0]);
+        }
 
         public void InitAndBeginDownload(AppCastItem item) =>
             Process.Start(new ProcessStartInfo(item.DownloadLink) { UseShellExecute = true });
