@@ -325,15 +325,26 @@ namespace DradeRio.ViewModels
             if (!IsRunning)
             {
                 ServerLog.Clear();
-                // If the port fails to parse, SetupServer returns without creating a server.
-                // Server then stays null, or keeps the previous instance, when Open is called.
-                await SetupServer();
+                // If the port is not a valid port number, SetupServer creates no server and nothing
+                // is started.
+                if (!await SetupServer()) return;
 
 
-                Server.Open();
+                try
+                {
+                    Server.Open();
+                }
+                catch (System.Net.Sockets.SocketException e)
+                {
+                    // The port is in use or cannot be bound.
+                    DisplayError(e.Message);
+                    return;
+                }
+                // IsRunning is set before the update loop starts, since that loop ends as soon as
+                // it reads false.
+                IsRunning = true;
                 _listenTask = Task.Run(() => Server.Start());
                 _updateTask = Task.Run(() => Update());
-                IsRunning = true;
                 Application.Current.Dispatcher.Invoke(() =>
                 {
 
@@ -350,16 +361,16 @@ namespace DradeRio.ViewModels
                 WriteServerLogOutput("Server is actief", Col);
             }
         }
-        private async Task SetupServer()
+        private async Task<bool> SetupServer()
         {
             SolidColorBrush Col = new SolidColorBrush(System.Windows.Media.Colors.Black);
             WriteServerLogOutput("Validatie socket...", Col);
             int socketPort;
-            bool isValidPort = int.TryParse(Poort, out socketPort);
+            bool isValidPort = int.TryParse(Poort, out socketPort) && socketPort >= IPEndPoint.MinPort && socketPort <= IPEndPoint.MaxPort;
             if (!isValidPort)
             {
                 DisplayError("Poort waarde is niet goed.");
-                return;
+                return false;
             }
             Col = new SolidColorBrush(System.Windows.Media.Colors.Black);
             WriteServerLogOutput("IP-adres verkrijgen...", Col);
@@ -373,7 +384,7 @@ namespace DradeRio.ViewModels
             Server.OnConnectionAccepted += Server_OnConnectionAccepted;
             Server.OnConnectionRemoved += Server_OnConnectionRemoved;
             Server.OnPackageReceived += Server_OnPackageReceived;
-
+            return true;
         }
         private async void StopServer()
         {
@@ -447,9 +458,10 @@ namespace DradeRio.ViewModels
                 if (!Server.IsRunning)
                 {
 
-                    // StopServer awaits this very loop's task, so it is started on another task
-                    // and this loop returns immediately rather than waiting for itself.
-                    Task.Run(() => StopServer());
+                    // StopServer changes the bound lists and awaits this very loop's task, so it is
+                    // queued on the UI thread and this loop returns immediately rather than waiting
+                    // for itself.
+                    Application.Current.Dispatcher.InvokeAsync(StopServer);
                     return;
                 }
 
