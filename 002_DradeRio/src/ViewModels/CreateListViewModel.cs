@@ -135,13 +135,14 @@ namespace DradeRio.ViewModels
         {
             if (SelectedSpeler != null)
             {
-                // Clearing first also resets the country to NL, because the player's Land is not
-                // loaded back into SelectedCountry.
+                // Clearing first resets the country to NL; the player's own Land then replaces it
+                // when the country list holds it.
                 ClearFields();
                 IdTxt = SelectedSpeler.Id;
                 NameTxt = SelectedSpeler.Naam;
                 CarTxt = SelectedSpeler.Caramboles;
                 SelectedSpelsoort = SelectedSpeler.Spelsoort;
+                SelectedCountry = CountryData.AllCountries.FirstOrDefault(c => c.Iso2 == SelectedSpeler.Land) ?? SelectedCountry;
             }
         }
 
@@ -221,14 +222,14 @@ namespace DradeRio.ViewModels
                     MessageBoxHelper.ShowInfo("Voer een Id in", "Info");
                 else if (string.IsNullOrEmpty(NameTxt))
                     MessageBoxHelper.ShowInfo("Voer een naam in", "Info");
+                else if (IdTxt != SelectedSpeler.Id && SpelersLijstData.Any(p => p.Id == IdTxt))
+                    MessageBoxHelper.ShowInfo("Id is al in gebruik", "Info");
                 else
                 {
-                    // Looks the player up by its old Id before overwriting it; Single throws if no
-                    // player or more than one player shares that Id.
+                    // Looks the player up by its old Id before overwriting it; as in AddUser, a new Id
+                    // is checked above against the other players, so the Ids stay unique.
                     var currentPlayer = SpelersLijstData.Single(x => x.Id == SelectedSpeler.Id);
 
-                    // Unlike AddUser, the new Id is not checked against other players, so an edit
-                    // can create a duplicate Id.
                     currentPlayer.Id = IdTxt;
                     currentPlayer.Naam = NameTxt;
                     currentPlayer.Caramboles = CarTxt;
@@ -325,9 +326,9 @@ namespace DradeRio.ViewModels
         }
         private void SaveList()
         {
-            // The check uses the visible view, so with a search that matches nobody the save is
-            // refused even though the backing list has players.
-            if (SpelersLijst.Count > 0)
+            // The check uses the backing list, so a search that matches nobody does not refuse the
+            // save.
+            if (SpelersLijstData.Count > 0)
             {
                 // Resets the filter before saving so the view matches what is written, which is
                 // always the full backing list.
@@ -378,9 +379,9 @@ namespace DradeRio.ViewModels
 
         private void MakeList()
         {
-            // Closing with OK only happens when the view is not empty; otherwise the command does
+            // Closing with OK only happens when the list is not empty; otherwise the command does
             // nothing.
-            if (SpelersLijst.Count > 0)
+            if (SpelersLijstData.Count > 0)
             {
                 List<string> players = new List<string>();
 
@@ -396,16 +397,16 @@ namespace DradeRio.ViewModels
                 var Parameters = new DialogParameters
                 {
                     { "spelerslijst", spelerslijst },
-                    { "list", SpelersLijst }
+                    { "list", SpelersLijstData }
                 };
                 RaiseRequestClose(ButtonResult.OK, Parameters);
             }
         }
         public void OnClosing()
         {
-            // Unsaved changes are only handled when the view has players; an emptied list is
-            // closed without saving.
-            if (SpelersLijst.Count > 0)
+            // Unsaved changes are only handled when the list has players, whatever the search
+            // shows; an emptied list is closed without saving.
+            if (SpelersLijstData.Count > 0)
             {
                 if (string.IsNullOrEmpty(FilePath))
                 {
