@@ -167,10 +167,10 @@ namespace DradeRio.ViewModels
                         }
                         else
                         {
-                            // succes1 ends up holding only the result of the last team in the
-                            // competition. An earlier failed team is overwritten by a later
-                            // success.
+                            // A failed team fails the competition; a later team's success must
+                            // not overwrite it.
                             succes1 = false;
+                            break;
                         }
                     }
 
@@ -183,7 +183,7 @@ namespace DradeRio.ViewModels
                     else
                     {
                         succes = false;
-                        // Stops at the first competition whose last team failed, and no list is
+                        // Stops at the first competition with a failed team, and no list is
                         // returned at all.
                         break;
                     }
@@ -225,6 +225,8 @@ namespace DradeRio.ViewModels
             else
             {
                 MessageBoxHelper.ShowError("Er is iets fout gegaan met de download, controleer de competitie URL!", "Error");
+                // The user may correct the competition and try again.
+                SendBtnEnabled = true;
             }
         }
 
