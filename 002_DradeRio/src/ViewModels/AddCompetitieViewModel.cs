@@ -149,9 +149,8 @@ public class AddCompetitieViewModel : DialogViewModelBase
         }
         else
         {
-            // Unlike create, edit only checks that the URL is not empty and does not check its
-            // format.
-            if(string.IsNullOrEmpty(CompetitieUrl))
+            // As in create, only absolute http or https addresses are accepted.
+            if(!(Uri.TryCreate(CompetitieUrl, UriKind.Absolute, out Uri? testUri) && (testUri.Scheme == Uri.UriSchemeHttp || testUri.Scheme == Uri.UriSchemeHttps)))
             {
                 MessageBoxHelper.ShowInfo("Voer een geldige Competitie URL in a.u.b.", "Info");
             }

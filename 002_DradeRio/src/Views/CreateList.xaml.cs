@@ -49,8 +49,8 @@ public partial class CreateList : UserControl
         if (vm.SelectedSpelsoort == null) SpelsoortenCombo.SelectedIndex = 0;
 
         var window = Window.GetWindow(this);
-        // The handler is attached on every Loaded event, so loading the control again adds another
-        // subscription and OnClosing runs once for each.
+        // Loaded can fire again; the handler is detached first so OnClosing runs once.
+        window.Closing -= window_Closing;
         window.Closing += window_Closing;
     }
 

@@ -59,12 +59,13 @@ public partial class MainWindow : Window
     private void SpelersLijstNaam_TextChanged(object sender, TextChangedEventArgs e)
     {
         var invalidChars = Path.GetInvalidFileNameChars();
+        var fromEnd = this.SpelerslijstNaam.Text.Length - this.SpelerslijstNaam.SelectionStart - this.SpelerslijstNaam.SelectionLength;
         // Splitting on the invalid filename characters and joining the pieces removes every such
         // character, so the name can be used as a file name.
         this.SpelerslijstNaam.Text = string.Join("", this.SpelerslijstNaam.Text.Split(invalidChars));
-        // Setting the text moves the caret, so it is put back at the end. Values above the length
-        // are clamped, so Length + 1 acts like Length.
-        this.SpelerslijstNaam.SelectionStart = this.SpelerslijstNaam.Text.Length + 1;
+        // Setting the text moves the caret, so it is put back as far from the end as the end of the
+        // typed or pasted text was; a character removed before it moves it back by one.
+        this.SpelerslijstNaam.SelectionStart = this.SpelerslijstNaam.Text.Length - fromEnd;
     }
 
     private void HelpBtn_Click(object sender, RoutedEventArgs e)
