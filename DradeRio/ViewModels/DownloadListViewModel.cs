@@ -134,19 +134,17 @@ namespace DradeRio.ViewModels
             {
                 var col = new SolidColorBrush(Colors.DarkBlue);
                 WriteVoortgangLogOutput(">>" + item.CompetitieNaam + " - Teams downloaden", col, FontWeights.Bold);
-                var Teams = new List<BiljartPointStand>();
                 // Runs on a worker thread because the download blocks on .Result; the awaited
                 // result then continues on the UI thread, where the log is updated.
-                Teams = await Task.Run(() => StandDownloaden(item.URL));
+                var Teams = await Task.Run(() => StandDownloaden(item.URL));
                 if (Teams != null)
                 {
-                    var succes1 = false;
+                    var teamsSucces = false;
                     foreach (var t in Teams)
                     {
                         col = new SolidColorBrush(Colors.DeepSkyBlue);
                         WriteVoortgangLogOutput(t.TeamNaam + " spelers downloaden", col, FontWeights.Regular);
-                        var spelers = new List<BiljartPointTeams>();
-                        spelers = await Task.Run(() => TeamDownloaden(t.TeamHref, item));
+                        var spelers = await Task.Run(() => TeamDownloaden(t.TeamHref, item));
                         if (spelers != null)
                         {
                             foreach (var p in spelers)
@@ -163,18 +161,18 @@ namespace DradeRio.ViewModels
                                 Players.Add(s);
                             }
 
-                            succes1 = true;
+                            teamsSucces = true;
                         }
                         else
                         {
                             // A failed team fails the competition; a later team's success must
                             // not overwrite it.
-                            succes1 = false;
+                            teamsSucces = false;
                             break;
                         }
                     }
 
-                    if (succes1)
+                    if (teamsSucces)
                     {
                         col = new SolidColorBrush(Colors.Green);
                         WriteVoortgangLogOutput(">>Downloaden " + item.CompetitieNaam + " gelukt", col, FontWeights.Bold);
@@ -285,19 +283,19 @@ namespace DradeRio.ViewModels
                 var colNr = -1;
 
                 var nr = 0;
-                foreach (var tbNodes in tableNodes.Select((tbNodes, i) => new { tbNodes, i }))
+                foreach (var tbNode in tableNodes)
                 {
                     nr++;
                     // Only the second table on the page is parsed; the other tables are ignored.
                     if (nr == 2)
                     {
-                        var trNodes = tbNodes.tbNodes.Descendants("tr");
-                        foreach (var trNode in trNodes.Select((trNodes, j) => new { trNodes, j }))
+                        var trNodes = tbNode.Descendants("tr");
+                        foreach (var trNode in trNodes)
                         {
                             var col = 0;
 
                             // De eerste regels zijn met de eerste header cellen:
-                            var th = trNode.trNodes.Descendants("th");
+                            var th = trNode.Descendants("th");
                             foreach (var c in th)
                             {
                                 if (c.InnerText.Trim() == "team")
@@ -313,7 +311,7 @@ namespace DradeRio.ViewModels
                             {
                                 string teamname = "", HrefTeam = "";
                                 // De rest met de overblijvende (tussenresultaat)
-                                var td = trNode.trNodes.Descendants("td");
+                                var td = trNode.Descendants("td");
                                 foreach (var c in td)
                                 {
                                     if (col == colNr)
@@ -384,36 +382,36 @@ namespace DradeRio.ViewModels
                 var body = doc.DocumentNode;
                 var tableNodes = body.Descendants("table");
 
-                var colNrAll = -1;
-                var colNrFirst = -1;
+                var colNrBondsnr = -1;
+                var colNrSpeler = -1;
                 var colNrCar = -1;
-                var colNrTest2 = -1;
+                var colNrSpelsoort = -1;
                 var nr = 0;
-                foreach (var tbNodes in tableNodes.Select((tbNodes, i) => new { tbNodes, i }))
+                foreach (var tbNode in tableNodes)
                 {
                     nr++;
                     // Only the second table on the team page holds the player rows.
                     if (nr == 2)
                     {
-                        var trNodes = tbNodes.tbNodes.Descendants("tr");
-                        foreach (var trNode in trNodes.Select((trNodes, j) => new { trNodes, j }))
+                        var trNodes = tbNode.Descendants("tr");
+                        foreach (var trNode in trNodes)
                         {
                             var col = 0;
 
                             // De eerste regels zijn met de eerste header cellen:
-                            var th = trNode.trNodes.Descendants("th");
+                            var th = trNode.Descendants("th");
                             foreach (var c in th)
                             {
                                 if (c.InnerText.Trim() == "bondsnr")
-                                    colNrAll = col;
+                                    colNrBondsnr = col;
                                 if (c.InnerText.Trim().ToLower() == "speler")
-                                    colNrFirst = col;
+                                    colNrSpeler = col;
                                 if (c.InnerText.Trim().ToLower() == "car" | c.InnerText.Trim().ToLower() == "tecar")
                                     colNrCar = col;
                                 // The game type is read from the cell just after the "huidig moy"
                                 // column, not from that column itself.
                                 if (c.InnerText.Trim().ToLower() == "huidig moy")
-                                    colNrTest2 = col + 1;
+                                    colNrSpelsoort = col + 1;
                                 col++;
                             }
 
@@ -422,19 +420,19 @@ namespace DradeRio.ViewModels
                             // with the header indexes found in earlier rows.
                             if (col == 0)
                             {
-                                string bondsnr = "", teamSpeler = "", car = "", LibreSoort = "";
+                                string bondsnr = "", teamSpeler = "", car = "", spelsoort = "";
                                 // De rest met de overblijvende (tussenresultaat)
-                                var td = trNode.trNodes.Descendants("td");
+                                var td = trNode.Descendants("td");
                                 foreach (var c in td)
                                 {
-                                    if (col == colNrAll)
+                                    if (col == colNrBondsnr)
                                         bondsnr = c.InnerText.Trim();
-                                    if (col == colNrFirst)
+                                    if (col == colNrSpeler)
                                         teamSpeler = c.InnerText.Trim('*');
                                     if (col == colNrCar)
                                         car = c.InnerText.Trim();
-                                    if (col == colNrTest2)
-                                        LibreSoort = c.InnerText.Trim();
+                                    if (col == colNrSpelsoort)
+                                        spelsoort = c.InnerText.Trim();
                                     col++;
                                 }
 
@@ -467,15 +465,15 @@ namespace DradeRio.ViewModels
                                 {
                                     // With no game-type text the player gets plain Libre. Text
                                     // that matches none of the checks leaves Spelsoort unset.
-                                    if (string.IsNullOrEmpty(LibreSoort))
+                                    if (string.IsNullOrEmpty(spelsoort))
                                         t.Spelsoort = "Libre";
-                                    else if (LibreSoort.Contains("LGH"))
+                                    else if (spelsoort.Contains("LGH"))
                                         t.Spelsoort = "Libre GH";
-                                    else if (LibreSoort.Contains("38"))
+                                    else if (spelsoort.Contains("38"))
                                         t.Spelsoort = "Kader 38/2";
-                                    else if (LibreSoort.Contains("57"))
+                                    else if (spelsoort.Contains("57"))
                                         t.Spelsoort = "Kader 57/2";
-                                    else if (LibreSoort.Contains("Band"))
+                                    else if (spelsoort.Contains("Band"))
                                         t.Spelsoort = "Bandstoten";
 
                                 }
@@ -487,35 +485,35 @@ namespace DradeRio.ViewModels
                                 {
                                     // A "57/1" match can still be overwritten by the checks below,
                                     // because they form a separate if chain.
-                                    if (LibreSoort.Contains("57/1"))
+                                    if (spelsoort.Contains("57/1"))
                                         t.Spelsoort = "Kader 57/1";
 
-                                    if (LibreSoort.Contains("Neo"))
+                                    if (spelsoort.Contains("Neo"))
                                         t.Spelsoort = "Neo kader 57/2";
-                                    else if (LibreSoort.Contains("38"))
+                                    else if (spelsoort.Contains("38"))
                                         t.Spelsoort = "Kader 38/2";
-                                    else if (LibreSoort.Contains("57/2"))
+                                    else if (spelsoort.Contains("57/2"))
                                         t.Spelsoort = "Kader 57/2";
-                                    else if (LibreSoort.Contains("Band"))
+                                    else if (spelsoort.Contains("Band"))
                                         t.Spelsoort = "Bandstoten";
 
                                 }
                                 if (comp.Type == Constants.ComOverige)
                                 {
-                                    if (LibreSoort.Contains("57/1"))
+                                    if (spelsoort.Contains("57/1"))
                                         t.Spelsoort = "Kader 57/1";
 
-                                    if (LibreSoort.Contains("Neo"))
+                                    if (spelsoort.Contains("Neo"))
                                         t.Spelsoort = "Neo kader 57/2";
-                                    else if (LibreSoort.Contains("38"))
+                                    else if (spelsoort.Contains("38"))
                                         t.Spelsoort = "Kader 38/2";
-                                    else if (LibreSoort.Contains("57/2"))
+                                    else if (spelsoort.Contains("57/2"))
                                         t.Spelsoort = "Kader 57/2";
-                                    else if (LibreSoort.Contains("Band"))
+                                    else if (spelsoort.Contains("Band"))
                                         t.Spelsoort = "Bandstoten";
                                     else
                                     {
-                                        if (string.IsNullOrEmpty(LibreSoort))
+                                        if (string.IsNullOrEmpty(spelsoort))
                                         {
                                             if (sSoort == "Geen")
                                                 t.Spelsoort = "";
