@@ -122,9 +122,8 @@ namespace DradeRio.ViewModels
             if (players != null)
                 SpelersLijstData.AddRange(players);
             SpelersTotaalTxt = SpelersLijstData.Count().ToString();
-            var tempPlayers = SpelersLijstData;
 
-            LoadAndSortList(tempPlayers);
+            LoadAndSortList(SpelersLijstData);
             base.OnDialogOpened(null);
         }
         #endregion
@@ -186,9 +185,8 @@ namespace DradeRio.ViewModels
                     Land = SelectedCountry.Iso2
                 };
                 SpelersLijstData.Add(newPlayer);
-                var tempPlayers = SpelersLijstData;
                 ClearFields();
-                LoadAndSortList(tempPlayers);
+                LoadAndSortList(SpelersLijstData);
                 // Marks the list dirty so closing writes it back to the known file.
                 FileSaved = false;
             }
@@ -204,9 +202,8 @@ namespace DradeRio.ViewModels
                     // Removes from the backing list; the view is then rebuilt unfiltered from it,
                     // though the search text itself stays.
                     SpelersLijstData.Remove(SelectedSpeler);
-                    var tempPlayers = SpelersLijstData;
                     ClearFields();
-                    LoadAndSortList(tempPlayers);
+                    LoadAndSortList(SpelersLijstData);
                     MessageBoxHelper.ShowInfo("Speler verwijderd","Info");
                     FileSaved = false;
                 }
@@ -236,12 +233,11 @@ namespace DradeRio.ViewModels
                     currentPlayer.Spelsoort = SelectedSpelsoort;
                     currentPlayer.Land = SelectedCountry.Iso2;
 
-                    var tempPlayers = SpelersLijstData;
                     // Clearing the search rebuilds the view from the full list, so the edited
                     // player is visible again even if its new name no longer matches the filter.
                     SearchPlayer = "";
                     ClearFields();
-                    LoadAndSortList(tempPlayers);
+                    LoadAndSortList(SpelersLijstData);
 
                     MessageBoxHelper.ShowInfo("Speler aangepast", "Info");
                     FileSaved = false;
@@ -259,12 +255,7 @@ namespace DradeRio.ViewModels
                 {
                     if (string.IsNullOrEmpty(SearchPlayer))
                     {
-                        var wholeList = new ObservableCollection<Spelers>();
-                        foreach (var player in SpelersLijstData)
-                        {
-                            wholeList.Add(player);
-                        }
-                        LoadAndSortList(wholeList);
+                        LoadAndSortList(SpelersLijstData);
                     }
                     else
                     {
@@ -367,8 +358,7 @@ namespace DradeRio.ViewModels
                     }
                     // Re-sorts the view whether or not the dialog was confirmed; the message only
                     // appears when a file was actually written.
-                    var tempPlayers = SpelersLijstData;
-                    LoadAndSortList(tempPlayers);
+                    LoadAndSortList(SpelersLijstData);
                     if (result == true)
                         MessageBoxHelper.ShowInfo("Lijst Opgeslagen", "Info");
                 }
