@@ -251,8 +251,6 @@ namespace DradeRio.ViewModels
         {
             string myexe = System.Reflection.Assembly.GetEntryAssembly().ManifestModule.FullyQualifiedName;
             Icon appIcon = Icon.ExtractAssociatedIcon(myexe);
-            _uiFactory = new UpdateUi.UIFactory(UpdateUi.IconUtilities.ToImageSource(appIcon));
-            // This second factory replaces the first one so that the skip button is hidden.
             _uiFactory = new UpdateUi.UIFactory(UpdateUi.IconUtilities.ToImageSource(appIcon))
             {
                 HideSkipButton = true
@@ -277,7 +275,6 @@ namespace DradeRio.ViewModels
                 {
                     case NetSparkleUpdater.Enums.UpdateStatus.UpdateAvailable:
                         _updates = _updateInfo.Updates;
-                        var update = _updates.FirstOrDefault();
                         UpdateStatus = "Update beschikbaar";
                         Logger.Info("Update beschikbaar");
                         UpdateBtnVisible = true;
@@ -474,8 +471,7 @@ namespace DradeRio.ViewModels
         {
 
 
-            var package = e.Packet;
-            UserConnectionPacket ucp = package as UserConnectionPacket;
+            UserConnectionPacket ucp = e.Packet as UserConnectionPacket;
             if (ucp != null)
             {
                 int count = 10;
