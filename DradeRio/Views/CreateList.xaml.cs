@@ -17,12 +17,12 @@ public partial class CreateList : UserControl
     {
         InitializeComponent();
         
-        foreach (string spsrt in Constants.Spelsoorten)
+        foreach (string spelsoort in Constants.Spelsoorten)
         {
             // "Geen" is left out here, so index 0 is the first real game type and not the "none"
             // entry used elsewhere.
-            if (spsrt != "Geen")
-                SpelsoortenCombo.Items.Add(spsrt);
+            if (spelsoort != "Geen")
+                SpelsoortenCombo.Items.Add(spelsoort);
         }
         SpelsoortenCombo.SelectedIndex = 0;
     }

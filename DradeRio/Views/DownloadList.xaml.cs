@@ -7,7 +7,7 @@ namespace DradeRio.Views;
 /// </summary>
 public partial class DownloadList : UserControl
 {
-    private bool AutoScrollServer = true;
+    private bool AutoScrollVoortgang = true;
 
     public DownloadList()
     {
@@ -23,17 +23,17 @@ public partial class DownloadList : UserControl
             if (VoortgangLogScroller.VerticalOffset == VoortgangLogScroller.ScrollableHeight)
             {   // Scroll bar is in bottom
                 // Set auto scroll mode
-                AutoScrollServer = true;
+                AutoScrollVoortgang = true;
             }
             else
             {   // Scroll bar isn't in bottom
                 // Unset auto scroll mode 
-                AutoScrollServer = false;
+                AutoScrollVoortgang = false;
             }
         }
 
         // Content scroll event : auto scroll eventh
-        if (AutoScrollServer && e.ExtentHeightChange != 0)
+        if (AutoScrollVoortgang && e.ExtentHeightChange != 0)
         {   // Content changed and auto scroll mode set
             // Autoscroll
             VoortgangLogScroller.ScrollToVerticalOffset(VoortgangLogScroller.ExtentHeight);
