@@ -91,6 +91,9 @@ public class AddCompetitieViewModel : DialogViewModelBase
         else
             StandardVisible = false;
     }
+
+    private bool IsValidCompetitieUrl() =>
+        Uri.TryCreate(CompetitieUrl, UriKind.Absolute, out Uri? testUri) && (testUri.Scheme == Uri.UriSchemeHttp || testUri.Scheme == Uri.UriSchemeHttps);
     
     private void CompetitieAddExecute()
     {
@@ -106,7 +109,7 @@ public class AddCompetitieViewModel : DialogViewModelBase
 			{
                 // Only absolute http or https addresses are accepted. Relative paths and other
                 // schemes such as file: are rejected.
-                bool isValidURL = Uri.TryCreate(CompetitieUrl, UriKind.Absolute, out Uri? testUri) && (testUri.Scheme == Uri.UriSchemeHttp || testUri.Scheme == Uri.UriSchemeHttps);
+                bool isValidURL = IsValidCompetitieUrl();
 				if(!isValidURL)
 				{
 					MessageBoxHelper.ShowInfo("Voer een geldige competitie URL in a.u.b.", "Info");
@@ -150,7 +153,7 @@ public class AddCompetitieViewModel : DialogViewModelBase
         else
         {
             // As in create, only absolute http or https addresses are accepted.
-            if(!(Uri.TryCreate(CompetitieUrl, UriKind.Absolute, out Uri? testUri) && (testUri.Scheme == Uri.UriSchemeHttp || testUri.Scheme == Uri.UriSchemeHttps)))
+            if(!IsValidCompetitieUrl())
             {
                 MessageBoxHelper.ShowInfo("Voer een geldige Competitie URL in a.u.b.", "Info");
             }
